@@ -88,7 +88,7 @@ namespace Audio
 			double lastBps = 120 / 60; // bps default is 120
 
 			// go over each bps change and add it
-			for (int i = 0; i < bpsChanges.Count - 1; ++i)
+			for (int i = 0; i < bpsChanges.Count; ++i)
 			{
 				if (i != 0)
 					elapsedTime += (beatToChangeBps[i] - beatToChangeBps[i - 1]) / lastBps;
@@ -114,7 +114,7 @@ namespace Audio
 			{
 				bool added = false;
 				// find the bps change that bounds this note
-				for (int k = 1; k < bpsChanges.Count - 1; ++k)
+				for (int k = 1; k < bpsChanges.Count; ++k)
 				{
 					if (beatToChangeBps[k] > noteOnBeatTimes[j])
 					{
@@ -131,7 +131,7 @@ namespace Audio
 					// if we have at least 1 bps change
 					if (bpsChanges.Count > 0 && beatToChangeBps[bpsChanges.Count - 1] <= noteOnBeatTimes[j])
 					{
-						noteOnTimes.Add((noteOnBeatTimes[j] / bpsChanges[bpsChanges.Count - 1]));
+						noteOnTimes.Add(timeToChangeBps[bpsChanges.Count - 1] + ((noteOnBeatTimes[j] - beatToChangeBps[bpsChanges.Count - 1]) / bpsChanges[bpsChanges.Count - 1]));
 					} else
 					// our bps doesnt ever change, just add with default of 120 = 2bps
 					{
@@ -176,7 +176,7 @@ namespace Audio
 		/// @return beats per second at given time t  in seconds
 		public double BeatsPerSecondAtTime(double time)
 		{
-			for (int i = 0; i < bpsChanges.Count - 1; ++i)
+			for (int i = 0; i < bpsChanges.Count; ++i)
 			{
 				if (timeToChangeBps[i] > time)
 				{

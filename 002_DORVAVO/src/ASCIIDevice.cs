@@ -63,10 +63,10 @@ namespace DORVAVO
 
         public override System.Collections.IEnumerable IterScreen()
         {
-            for (int heightPx = 0; heightPx < Application.HeightInPx() - (this.cellWidth - 1); heightPx += this.cellWidth)
+            for (int heightPx = 0; heightPx < Application.HeightInPx() - (this.cellHeight - 1); heightPx += this.cellHeight)
             {
                 double v = heightPx / (double)Application.HeightInPx();
-                for (int widthPx = 0; widthPx < Application.WidthInPx() - (this.cellHeight - 1); widthPx += this.cellHeight)
+                for (int widthPx = 0; widthPx < Application.WidthInPx() - (this.cellWidth - 1); widthPx += this.cellWidth)
                 {
                     double u = widthPx / (double)Application.WidthInPx();
                     yield return new ScreenPoint<int>() { x = widthPx, y = heightPx, u = u, v = v };

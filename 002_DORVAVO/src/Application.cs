@@ -58,7 +58,7 @@ namespace DORVAVO
             screenSize = new Rectangle(0, 0, widthBoundsPx, heightBoundsPx);
             int x = Screen.PrimaryScreen.Bounds.Width / 2 - widthBoundsPx / 2, y = Screen.PrimaryScreen.Bounds.Height / 2 - heightBoundsPx / 2;
             SetWindowPos(GetConsoleWindow(), 0, x, y, widthBoundsPx + bufferCellWidth * 2, heightBoundsPx + bufferCellHeight * 2, 0);
-            Console.SetBufferSize(widthBoundsPx / bufferCellWidth + 1, heightBoundsPx / bufferCellHeight + 1);
+            try { Console.SetBufferSize(widthBoundsPx / bufferCellWidth + 1, heightBoundsPx / bufferCellHeight + 1); } catch { }
             SetWindowPos(GetConsoleWindow(), 0, x, y, widthBoundsPx + bufferCellWidth * 20, heightBoundsPx + bufferCellHeight * 20, 0);
             globalScaleX = (int)Math.Ceiling((double)widthBoundsPx / widthInPx);
             globalScaleY = (int)Math.Ceiling((double)heightBoundsPx / heightInPx);

@@ -14,7 +14,7 @@ namespace DORVAVO
     {
         Bitmap imageWriter;
 
-        byte[] buffer;
+        protected byte[] buffer;
         Rectangle bitsRect;
         byte bytesPerPixel = 4;
 
@@ -35,7 +35,7 @@ namespace DORVAVO
             imageWriter.UnlockBits(data);
 
             IntPtr hdc = CppConsole.GetDC(CppConsole.handle);
-            graphics = Graphics.FromHdc(hdc, CppConsole.handle);
+            graphics = Graphics.FromHdc(hdc);
             graphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighSpeed;
             graphics.PixelOffsetMode = System.Drawing.Drawing2D.PixelOffsetMode.HighSpeed;
             graphics.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighSpeed;

@@ -1,0 +1,8 @@
+namespace DORVAVO
+{
+    enum RenderMode
+    {
+        ASCII,
+        GDI
+    }
+}
