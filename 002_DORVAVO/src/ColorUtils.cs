@@ -28,11 +28,11 @@ namespace DORVAVO
             {
                 double r = i / (levels * levels) * 255.0 / (levels - 1), g = i / levels % levels * 255.0 / (levels - 1), b = i % levels * 255.0 / (levels - 1);
                 double best = double.MaxValue;
-                for (int fg = 0; fg < 16; ++fg)
+                for (int shade = shades.Length - 1; shade >= 0; --shade) // on a tie the foreground carries the colour
                 {
-                    for (int bg = 0; bg < 16; ++bg)
+                    for (int fg = 0; fg < 16; ++fg)
                     {
-                        for (int shade = 0; shade < shades.Length; ++shade)
+                        for (int bg = 0; bg < 16; ++bg)
                         {
                             double share = shade / (double)(shades.Length - 1);
                             double dr = consoleColors[bg].R + (consoleColors[fg].R - consoleColors[bg].R) * share - r;
