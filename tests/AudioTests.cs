@@ -61,6 +61,7 @@ namespace Tests
 				lastTime = time;
 				System.Threading.Thread.Sleep(5);
 			}
+			song.Stop();
 			song.Dispose();
 
 			Assert.InRange(timer.Elapsed.TotalSeconds, 1.4, 3);

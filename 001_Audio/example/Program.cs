@@ -34,6 +34,7 @@ namespace AudioExample
 				lastTime = time;
 				Thread.Sleep(5);
 			}
+			song.Stop();
 			song.Dispose();
 		}
 	}
