@@ -61,9 +61,11 @@ namespace Tests
             Application.SetActiveRenderMode(RenderMode.ASCII);
             Application.ActiveDevice().ClearBuffer();
             Application.ActiveDevice().FillRect(ColorData.FromRgb(1.0, 0.0, 0.0), 0, 0, 16, 24);
+            Application.ActiveDevice().DrawPoint(ColorData.FromRgb(1.0, 0.0, 0.0), 0, height - 12);
             Application.ActiveDevice().Flush();
             Assert.Equal(Color.FromArgb(255, 0, 0).ToArgb(), Shown(4, 6).ToArgb());
             Assert.Equal(Color.Black.ToArgb(), Shown(20, 6).ToArgb());
+            Assert.Equal(Color.FromArgb(255, 0, 0).ToArgb(), Shown(4, height - 6).ToArgb()); // DrawPoint reaches the last row
 
             Application.SetActiveRenderMode(RenderMode.GDI);
             var device = (GDIDevice)Application.ActiveDevice();

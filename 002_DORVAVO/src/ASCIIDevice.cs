@@ -87,7 +87,7 @@ namespace DORVAVO
             {
                 this.FillRect(color, x, y, this.cellWidth, this.cellHeight); return;
             }
-            int xOffset = x / this.cellWidth, yOffset = Math.Max(0, (y / this.cellHeight) * this.widthInChrs - this.widthInChrs);
+            int xOffset = x / this.cellWidth, yOffset = Math.Max(0, (y / this.cellHeight) * this.widthInChrs);
             try { ref CharInfo ptr = ref this.buffer[yOffset + xOffset]; ptr = color.charInfo; }
             catch { }
         }
