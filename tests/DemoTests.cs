@@ -16,7 +16,12 @@ namespace Tests
     public class DemoTests
     {
         const int width = 320, height = 240;
-        static readonly Application app = new Application(width, height);
+        static readonly Application app;
+
+        static DemoTests() // before the first test: the effects and devices draw through Application's statics
+        {
+            app = new Application(width, height);
+        }
 
         // the frame is drawn at the top-left of the console window, which Application centres on the screen
         static Color Shown(int x, int y)
