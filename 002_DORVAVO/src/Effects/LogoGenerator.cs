@@ -24,15 +24,20 @@ namespace DORVAVO.Effects {
             return font[TEXT[x / (LETTER_WIDTH + 1)]][y][x % (LETTER_WIDTH + 1)] == '#';
         }
 
+        // the size of a logo pixel and the logo's top-left corner: centred, three quarters of the screen wide
+        public static void Placement(out int block, out int left, out int top) {
+            block = Application.WidthInPx() * 3 / 4 / LOGO_WIDTH;
+            left = (Application.WidthInPx() - block * LOGO_WIDTH) / 2;
+            top = (Application.HeightInPx() - block * LOGO_HEIGHT) / 2;
+        }
+
         public void SetEffect(int effectNumber) {
             effectNr = effectNumber;
         }
 
         public void Frame() {
             double time = Application.RunningTime();
-            int block = Application.WidthInPx() * 3 / 4 / LOGO_WIDTH;
-            int left = (Application.WidthInPx() - block * LOGO_WIDTH) / 2;
-            int top = (Application.HeightInPx() - block * LOGO_HEIGHT) / 2;
+            Placement(out int block, out int left, out int top);
 
             for (int y = 0; y < LOGO_HEIGHT; y++) {
                 for (int x = 0; x < LOGO_WIDTH; x++) {

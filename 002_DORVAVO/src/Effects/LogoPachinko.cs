@@ -14,9 +14,7 @@ namespace DORVAVO.Effects {
         int block, left, top;
 
         public LogoPachinko() {
-            block = widthPx * 3 / 4 / LogoGenerator.LOGO_WIDTH;
-            left = (widthPx - block * LogoGenerator.LOGO_WIDTH) / 2;
-            top = (heightPx - block * LogoGenerator.LOGO_HEIGHT) / 2;
+            LogoGenerator.Placement(out block, out left, out top);
             for (int i = 0; i < BALL_COUNT; i++) {
                 Drop(i);
             }
