@@ -38,8 +38,11 @@ namespace Tests
 		[Fact]
 		public void SchedulerCallsNoteOnPerTrackUntilTheSongEnds()
 		{
-			// Lead strikes at 0, 0.5 and 1 s, Bass at 0 and 0.75 s (120 bpm, 480 ticks a beat)
+			// Lead strikes at 0, 0.5 and 1 s, Bass at 0 and 0.75 s (60 bpm in a conductor track without notes, 480 ticks a beat)
 			var events = new MidiEventCollection(1, 480);
+			IList<MidiEvent> conductor = events.AddTrack();
+			conductor.Add(new TempoEvent(1000000, 0));
+			conductor.Add(new MetaEvent(MetaEventType.EndTrack, 0, 960));
 			AddTrack(events, "Lead", 0, 240, 480);
 			AddTrack(events, "Bass", 0, 360);
 			string midiPath = Path.GetTempFileName();
@@ -51,6 +54,21 @@ namespace Tests
 			song.noteOn = (sender, track) => struck.Add(track);
 			song.NoteOnTrack("Bass", (sender, track) => bassTracks.Add((MTrack)sender));
 
+			Assert.InRange(PlayThrough(song), 1.4, 3);
+			Assert.Equal(new[] { "Lead", "Bass", "Lead", "Bass", "Lead" }, struck);
+			Assert.Equal(2, bassTracks.Count);
+			Assert.Equal(0.75, bassTracks[0].TimeToNextNoteOn(0), 6);
+
+			// a track's callback alone, with none for every note
+			var trackOnly = new MSongScheduler("data/short.mp3", midiPath);
+			int leadNotes = 0;
+			trackOnly.NoteOnTrack("Lead", (sender, track) => ++leadNotes);
+			PlayThrough(trackOnly);
+			Assert.Equal(3, leadNotes);
+		}
+
+		static double PlayThrough(MSongScheduler song)
+		{
 			var timer = Stopwatch.StartNew();
 			double lastTime = 0;
 			song.Play();
@@ -63,17 +81,13 @@ namespace Tests
 			}
 			song.Stop();
 			song.Dispose();
-
-			Assert.InRange(timer.Elapsed.TotalSeconds, 1.4, 3);
-			Assert.Equal(new[] { "Lead", "Bass", "Lead" }, struck); // a track's first note has no note before it to change from
-			Assert.Single(bassTracks);
+			return timer.Elapsed.TotalSeconds;
 		}
 
 		static void AddTrack(MidiEventCollection events, string name, params long[] ticks)
 		{
 			IList<MidiEvent> track = events.AddTrack();
 			track.Add(new TextEvent(name, MetaEventType.SequenceTrackName, 0));
-			track.Add(new TempoEvent(500000, 0));
 			foreach (long tick in ticks)
 			{
 				var note = new NoteOnEvent(tick, 1, 60, 100, 100);

@@ -67,10 +67,19 @@ namespace Tests
             Application.ActiveDevice().ClearBuffer();
             Application.ActiveDevice().FillRect(ColorData.FromRgb(1.0, 0.0, 0.0), 0, 0, 16, 24);
             Application.ActiveDevice().DrawPoint(ColorData.FromRgb(1.0, 0.0, 0.0), 0, height - 12);
+            Application.ActiveDevice().FillRect(ColorData.FromArgb((byte)128, (byte)255, (byte)0, (byte)0), 32, 0, 32, 12); // half red over black
+            using (var image = new Bitmap(1, 1))
+            {
+                image.SetPixel(0, 0, Color.White);
+                Application.ActiveDevice().DrawImage(image, 64, 24, 8, 12);
+            }
             Application.ActiveDevice().Flush();
             Assert.Equal(Color.FromArgb(255, 0, 0).ToArgb(), Shown(4, 6).ToArgb());
             Assert.Equal(Color.Black.ToArgb(), Shown(20, 6).ToArgb());
             Assert.Equal(Color.FromArgb(255, 0, 0).ToArgb(), Shown(4, height - 6).ToArgb()); // DrawPoint reaches the last row
+            Assert.Equal(Color.FromArgb(128, 0, 0).ToArgb(), Shown(36, 6).ToArgb());
+            Assert.Equal(Color.FromArgb(128, 0, 0).ToArgb(), Shown(60, 6).ToArgb()); // every cell blends the same colour
+            Assert.Equal(Color.White.ToArgb(), Shown(68, 30).ToArgb()); // the image fills the cell it is drawn at
 
             Application.SetActiveRenderMode(RenderMode.GDI);
             var device = (GDIDevice)Application.ActiveDevice();
@@ -105,6 +114,18 @@ namespace Tests
             Assert.Equal(red, ColorData.FromRgb((byte)255, (byte)0, (byte)0).charInfo);
             Assert.Equal(Color.FromArgb(255, 0, 0).ToArgb(), ColorUtils.RGBToColor(red.Attributes).ToArgb());
             Assert.NotEqual(ColorData.FromRgb(0.2, 0.0, 0.0).charInfo, red);
+        }
+
+        [Fact]
+        public void ColorConversionsAndMergeKeepTheColour()
+        {
+            double[] hsv = ColorConversions.RGBtoHSV(0.2, 0.4, 0.8);
+            Assert.Equal(new[] { 0.2, 0.4, 0.8 }, ColorConversions.HSVtoRGB(hsv[0], hsv[1], hsv[2]).Select(c => Math.Round(c, 6)));
+            Assert.Equal(new[] { 0.0, 0.0, 0.5 }, ColorConversions.RGBtoHSV(0.5, 0.5, 0.5)); // grey has no hue
+
+            // half of one colour over another: each channel halfway
+            ColorData merged = ColorData.AlphaMerge(ColorData.FromRgb((byte)0, (byte)0, (byte)200), ColorData.FromArgb((byte)128, (byte)100, (byte)50, (byte)0));
+            Assert.Equal(ColorData.FromRgb((byte)50, (byte)25, (byte)99), merged);
         }
 
         class Recorder : IEffect

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using NAudio.Midi;
 using NAudio.Wave;
 
@@ -88,6 +89,12 @@ namespace Audio
 		protected virtual MTrack ProcessMidiTrack(MidiFile mid, double ticksToBeat, int i)
 		{
 			MTrack track = new MTrack(tracks.Count.ToString());
+
+			// in a multi-track file the tempo is in the first track, which may have no notes
+			if (mid.FileFormat == 1 && i != 0 && !mid.Events[i].OfType<TempoEvent>().Any())
+				foreach (MidiEvent tempoEvent in mid.Events[0])
+					if (tempoEvent is TempoEvent)
+						ProcessMeta(tempoEvent, track, ticksToBeat);
 
 			foreach (MidiEvent nextEvent in mid.Events[i])
 			{

@@ -28,7 +28,7 @@ namespace Audio
 		/// </summary>
 		public void Update(double deltaTime)
 		{
-			if (!IsPlaying() || noteOn == null) return;
+			if (!IsPlaying()) return;
 
 			foreach (string s in tracks.Keys)
 			{
@@ -39,7 +39,8 @@ namespace Audio
 				// notes are different so the next frame is definitely a different note
 				if (currentNote != futureNote)
 				{
-					noteOn(this, s);
+					if (noteOn != null)
+						noteOn(this, s);
 					if (trackNoteOn[s] != null)
 						trackNoteOn[s](track, s);
 				}

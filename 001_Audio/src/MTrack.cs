@@ -28,7 +28,7 @@ namespace Audio
 			if (noteOnTimes.Count == 0)
 				throw new Exception("Sampling current note on empty track. This will generally result in your code thinking a new node has been hit every single frame and is not allowed. Make sure to call CloseTrack on your track and to have only valid tracks in your midi data.");
 
-			if (time <= noteOnTimes[0]) return 0;
+			if (time <= noteOnTimes[0]) return -1; // the first note isn't struck yet
 			for (int i = 1; i < noteOnTimes.Count; ++i)
 			{
 				if (time < noteOnTimes[i])
@@ -53,7 +53,7 @@ namespace Audio
 		{
 			if (noteOnTimes.Count < 2) return 0;
 
-			if (currentNote == noteOnTimes.Count - 1) return 0;
+			if (currentNote < 0 || currentNote == noteOnTimes.Count - 1) return 0;
 
 			return (time - noteOnTimes[currentNote]) / (noteOnTimes[currentNote + 1] - noteOnTimes[currentNote]);
 		}

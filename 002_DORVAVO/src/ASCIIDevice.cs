@@ -127,10 +127,10 @@ namespace DORVAVO
                     {
                         Color underColor = ColorUtils.RGBToColor(this.buffer[xWide + yTall * this.widthInChrs].Attributes);
                         double alpha = color.a / 255.0;
-                        color.r = (byte)(underColor.R * (1.0 - alpha) + color.r * alpha);
-                        color.g = (byte)(underColor.G * (1.0 - alpha) + color.g * alpha);
-                        color.b = (byte)(underColor.B * (1.0 - alpha) + color.b * alpha);
-                        ref CharInfo ptr = ref this.buffer[xWide + yTall * this.widthInChrs]; ptr = color.charInfo;
+                        ColorData blended = ColorData.FromRgb((byte)(underColor.R * (1.0 - alpha) + color.b * alpha), // b holds red, as in ColorData.FromArgb
+                            (byte)(underColor.G * (1.0 - alpha) + color.g * alpha),
+                            (byte)(underColor.B * (1.0 - alpha) + color.r * alpha));
+                        ref CharInfo ptr = ref this.buffer[xWide + yTall * this.widthInChrs]; ptr = blended.charInfo;
                     }
                     else
                     {
@@ -148,7 +148,7 @@ namespace DORVAVO
         {
             // Get the points this image should fit in. 
             int xOffset = x, yOffset = y;
-            int xNext = Math.Min(width - x, this.widthInPx - xOffset), yNext = Math.Min(height - y, this.heightInPx - yOffset);
+            int xNext = Math.Min(width, this.widthInPx - xOffset), yNext = Math.Min(height, this.heightInPx - yOffset);
 
             // Get the proper step direction and loop order
             double xStep = img.Width / (double)xNext;

@@ -11,9 +11,9 @@ namespace DORVAVO
             double max = Math.Max(Math.Max(r, g), b);
             double delta;
             delta = max - min;
-            double l = (max + min) * 0.5;
+            double l = max;
             double a, s;
-            if (max != 0.0)
+            if (delta != 0.0)
             {
                 s = delta / max;
             }

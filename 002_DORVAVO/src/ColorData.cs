@@ -81,10 +81,10 @@ namespace DORVAVO
         public static ColorData AlphaMerge(ColorData under, ColorData over)
         {
             byte act = (byte)(255 - over.a);
-            byte red = (byte)(((under.r) * act) + (over.r * over.a)),
-            blue = (byte)((under.b * act) + (over.g * over.a)),
-            green = (byte)((under.g * act) + (over.b * over.a));
-            return new ColorData() { a=255, b = green, g=blue, r =red, color = Color.FromArgb(255, red, blue, green), charInfo = ColorUtils.ClosestAsciiColor(red/255f, blue/255f, green/255f)};
+            byte red = (byte)((((under.r) * act) + (over.r * over.a)) / 255),
+            blue = (byte)(((under.b * act) + (over.b * over.a)) / 255),
+            green = (byte)(((under.g * act) + (over.g * over.a)) / 255);
+            return new ColorData() { a=255, b = blue, g=green, r =red, color = Color.FromArgb(255, blue, green, red), charInfo = ColorUtils.ClosestAsciiColor(red/255f, green/255f, blue/255f)};
         }
     }
 }

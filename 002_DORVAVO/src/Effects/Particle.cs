@@ -33,7 +33,7 @@ namespace DORVAVO.Effects {
             double r = Math.Min(Math.Max(rgb.x, 0), 1);
             double g = Math.Min(Math.Max(rgb.y, 0), 1);
             double b = Math.Min(Math.Max(rgb.z, 0), 1);
-            color = ColorData.FromRgb(rgb.x, rgb.y, rgb.z);
+            color = ColorData.FromRgb(r, g, b);
         }
     }
 }
