@@ -92,9 +92,8 @@ namespace Audio
 
 			// in a multi-track file the tempo is in the first track, which may have no notes
 			if (mid.FileFormat == 1 && i != 0 && !mid.Events[i].OfType<TempoEvent>().Any())
-				foreach (MidiEvent tempoEvent in mid.Events[0])
-					if (tempoEvent is TempoEvent)
-						ProcessMeta(tempoEvent, track, ticksToBeat);
+				foreach (TempoEvent tempoEvent in mid.Events[0].OfType<TempoEvent>())
+					ProcessMeta(tempoEvent, track, ticksToBeat);
 
 			foreach (MidiEvent nextEvent in mid.Events[i])
 			{

@@ -84,7 +84,7 @@ namespace DORVAVO
             byte red = (byte)((((under.r) * act) + (over.r * over.a)) / 255),
             blue = (byte)(((under.b * act) + (over.b * over.a)) / 255),
             green = (byte)(((under.g * act) + (over.g * over.a)) / 255);
-            return new ColorData() { a=255, b = blue, g=green, r =red, color = Color.FromArgb(255, blue, green, red), charInfo = ColorUtils.ClosestAsciiColor(red/255f, green/255f, blue/255f)};
+            return FromArgb(255, blue, green, red);
         }
     }
 }
