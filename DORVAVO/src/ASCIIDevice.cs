@@ -46,19 +46,19 @@ namespace DORVAVO
         }
 
         
-        int Clamp(int v, int n, int x)
+        int Clamp(int value, int min, int max)
         {
 
-            if (v < n)
+            if (value < min)
             {
-                return n;
+                return min;
             }
             
-            if (v > x)
+            if (value > max)
             {
-                return x;
+                return max;
             }
-            return v;
+            return value;
         }
 
         public override System.Collections.IEnumerable IterScreen()
@@ -114,11 +114,11 @@ namespace DORVAVO
                 return;
             }
             this.bufferHasContent = true;
-            int yWidth = Math.Max(width / this.cellWidth, 1);
-            int yHeight = Math.Max(height / this.cellHeight,1);
+            int cellsWide = Math.Max(width / this.cellWidth, 1);
+            int cellsTall = Math.Max(height / this.cellHeight,1);
 
-            int xEnd = Clamp(x / this.cellWidth + yWidth, x / this.cellWidth, this.widthInChrs),
-                yEnd = Clamp(y / this.cellHeight + yHeight, y / this.cellHeight, this.heightInChrs);
+            int xEnd = Clamp(x / this.cellWidth + cellsWide, x / this.cellWidth, this.widthInChrs),
+                yEnd = Clamp(y / this.cellHeight + cellsTall, y / this.cellHeight, this.heightInChrs);
             for (int yTall = y / this.cellHeight; yTall < yEnd; ++yTall)
             {
                 for (int xWide = x / this.cellWidth; xWide < xEnd; ++xWide)
@@ -160,16 +160,16 @@ namespace DORVAVO
             {
                 //Lock img, use unsafe pointers from loop (its faster)
 
-                var bmp1 = img.LockBits(new Rectangle(0, 0, img.Width, img.Height), System.Drawing.Imaging.ImageLockMode.ReadOnly, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+                var data = img.LockBits(new Rectangle(0, 0, img.Width, img.Height), System.Drawing.Imaging.ImageLockMode.ReadOnly, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
 
                 byte blue = 255, green = 255, red = 255, alpha = 255;
 
-                for (int yItr = 0; yItr < bmp1.Height; ++yItr)
+                for (int yItr = 0; yItr < data.Height; ++yItr)
                 {
                     // row = Scan0 + y * Stride 
-                    byte* row = (byte*)bmp1.Scan0 + ((yItr) * bmp1.Stride);
+                    byte* row = (byte*)data.Scan0 + ((yItr) * data.Stride);
 
-                    for (int xItr = 0; xItr < bmp1.Width; ++xItr)
+                    for (int xItr = 0; xItr < data.Width; ++xItr)
                     {
                         blue = *(row + xItr * 4 + 0);
 
@@ -182,7 +182,7 @@ namespace DORVAVO
                         DrawPoint(color, x + xItr, y + yItr);
                     }
                 }
-                img.UnlockBits(bmp1);
+                img.UnlockBits(data);
                 return;
 
             }

@@ -55,13 +55,13 @@ namespace DORVAVO
         }
         public byte[] GetPixel(int x, int y)
         {
-            byte[] memIjke = new byte[this.bytesPerPixel];
+            byte[] pixel = new byte[this.bytesPerPixel];
             int ptrOffset = (x + y * imageWriter.Width) * this.bytesPerPixel;
             for (int i = 0; i < bytesPerPixel; ++i)
             {
-                memIjke[i] = this.buffer[i+ptrOffset];
+                pixel[i] = this.buffer[i+ptrOffset];
             }
-            return memIjke;
+            return pixel;
         }
         public override void Flush()
         {

@@ -11,8 +11,8 @@ namespace DORVAVO
             double max = Math.Max(Math.Max(r, g), b);
             double delta;
             delta = max - min;
-            double l = max;
-            double a, s;
+            double v = max;
+            double h, s;
             if (delta != 0.0)
             {
                 s = delta / max;
@@ -21,33 +21,33 @@ namespace DORVAVO
             else
             {
                 s = 0.0;
-                a = 0.0;
-                return new double[3] { a, s, l };
+                h = 0.0;
+                return new double[3] { h, s, v };
             }
             if (r == max)
             {
                 // Between yellow & magenta
-                a = (g - b) / delta;
+                h = (g - b) / delta;
             }
             else if (g == max)
             {
                 // Between cyan & yellow
-                a = 2.0 + (b - r) / delta;
+                h = 2.0 + (b - r) / delta;
             }
             else
             {
                 // Between magenta & cyan
-                a = 4.0 + (r - g) / delta;
+                h = 4.0 + (r - g) / delta;
             }
 
 
-            if (a < 0)
+            if (h < 0)
             {
-                a += 6.0;
+                h += 6.0;
             }
 
 
-            return new double[3] { a, s, l };
+            return new double[3] { h, s, v };
         }
 
         public static double[] HSVtoRGB(double h, double s, double v)

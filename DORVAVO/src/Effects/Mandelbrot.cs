@@ -15,7 +15,7 @@ namespace DORVAVO.Effects {
         double imagMin;
         double imagMax;
         int widthPx = Application.WidthInPx();
-        int heithgPx = Application.HeightInPx();
+        int heightPx = Application.HeightInPx();
         double zoom;
 
         public Mandelbrot() {
@@ -61,24 +61,24 @@ namespace DORVAVO.Effects {
 
         public void Frame() {
             for(int xp = 0; xp < widthPx; xp += Application.BufferCellWidth()) {
-                for(int yp = 0; yp < heithgPx; yp += Application.BufferCellHeight()) {
+                for(int yp = 0; yp < heightPx; yp += Application.BufferCellHeight()) {
                     ScreenPoint<int> currPoint = new ScreenPoint<int> {
                         x = (int)(xp),
                         y = (int)(yp),
                         u = ((double)xp) / widthPx,
-                        v = ((double)yp) / heithgPx
+                        v = ((double)yp) / heightPx
                     };
-                    double[] rect = new double[] { (currPoint.u - 0.5) * zoom - CENTER_X * Math.Min(Math.Max(0, 1.0 - (zoom * 0.1 - 1.0)), 1.0), (currPoint.v - 0.5) * zoom - CENTER_Y * Math.Min(Math.Max(0, 1.0 - (zoom * 0.1 - 1.0)), 1.0) };
+                    double[] c = new double[] { (currPoint.u - 0.5) * zoom - CENTER_X * Math.Min(Math.Max(0, 1.0 - (zoom * 0.1 - 1.0)), 1.0), (currPoint.v - 0.5) * zoom - CENTER_Y * Math.Min(Math.Max(0, 1.0 - (zoom * 0.1 - 1.0)), 1.0) };
 
                     int i = 0;
-                    double[] target2 = new double[] { rect[0], rect[1] };
+                    double[] z = new double[] { c[0], c[1] };
                     i = 0;
                     for (; i < MAX_ITERATIONS; i++) {
-                        double r = target2[0] * target2[0] - target2[1] * target2[1] + rect[0];
-                        double im = target2[1] * target2[0] + target2[0] * target2[1] + rect[1];
+                        double r = z[0] * z[0] - z[1] * z[1] + c[0];
+                        double im = z[1] * z[0] + z[0] * z[1] + c[1];
                         if ((r * r + im * im) > 4) break;
-                        target2[0] = r;
-                        target2[1] = im;
+                        z[0] = r;
+                        z[1] = im;
                     }
 
                     ColorData color;
