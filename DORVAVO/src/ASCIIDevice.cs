@@ -26,8 +26,7 @@ namespace DORVAVO
         {
             for (int i = 0; i < this.buffer.Length; ++i)
             {
-                ref CharInfo ptr = ref this.buffer[i];
-                ptr = color.charInfo;
+                this.buffer[i] = color.charInfo;
             }
         }
         public override void ClearBuffer()
@@ -88,7 +87,7 @@ namespace DORVAVO
                 this.FillRect(color, x, y, this.cellWidth, this.cellHeight); return;
             }
             int xOffset = x / this.cellWidth, yOffset = Math.Max(0, (y / this.cellHeight) * this.widthInChrs);
-            try { ref CharInfo ptr = ref this.buffer[yOffset + xOffset]; ptr = color.charInfo; }
+            try { this.buffer[yOffset + xOffset] = color.charInfo; }
             catch { }
         }
 
@@ -130,11 +129,11 @@ namespace DORVAVO
                         ColorData blended = ColorData.FromRgb((byte)(underColor.R * (1.0 - alpha) + color.b * alpha), // b holds red, as in ColorData.FromArgb
                             (byte)(underColor.G * (1.0 - alpha) + color.g * alpha),
                             (byte)(underColor.B * (1.0 - alpha) + color.r * alpha));
-                        ref CharInfo ptr = ref this.buffer[xWide + yTall * this.widthInChrs]; ptr = blended.charInfo;
+                        this.buffer[xWide + yTall * this.widthInChrs] = blended.charInfo;
                     }
                     else
                     {
-                        ref CharInfo ptr = ref this.buffer[xWide + yTall * this.widthInChrs]; ptr = color.charInfo;
+                        this.buffer[xWide + yTall * this.widthInChrs] = color.charInfo;
                     }
 
                 }

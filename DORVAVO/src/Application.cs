@@ -4,7 +4,6 @@ namespace DORVAVO
     using System.Runtime.InteropServices;
     using System.Drawing;
     using System.Windows.Forms;
-    using UInt16 = System.UInt16;
     using Audio;
 
     
@@ -130,7 +129,7 @@ namespace DORVAVO
             double lastToggle = 0;
 
 
-            double activeToggleCooldown = 0.4444444444444444; // = 1/2.25
+            double activeToggleCooldown = 1 / 2.25;
             double normalToggleCooldown = activeToggleCooldown;
 
             int startingModeAtOutro = (int)ActiveRenderMode();

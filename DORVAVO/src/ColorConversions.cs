@@ -9,8 +9,7 @@ namespace DORVAVO
         {
             double min = Math.Min(Math.Min(r, g), b);
             double max = Math.Max(Math.Max(r, g), b);
-            double delta;
-            delta = max - min;
+            double delta = max - min;
             double v = max;
             double h, s;
             if (delta != 0.0)
@@ -67,15 +66,15 @@ namespace DORVAVO
                 case 0:
                     return new double[3] { v, t, p };
                 case 1:
-                    return new double[3] { q, v, p }; ;
+                    return new double[3] { q, v, p };
                 case 2:
-                    return new double[3] { p, v, t }; ;
+                    return new double[3] { p, v, t };
                 case 3:
-                    return new double[3] { p, q, v }; ;
+                    return new double[3] { p, q, v };
                 case 4:
-                    return new double[3] { t, p, v }; ;
+                    return new double[3] { t, p, v };
                 default:
-                    return new double[3] { v, p, q }; ;
+                    return new double[3] { v, p, q };
             }
         }
     }

@@ -63,8 +63,8 @@ namespace DORVAVO.Effects {
             for(int xp = 0; xp < widthPx; xp += Application.BufferCellWidth()) {
                 for(int yp = 0; yp < heightPx; yp += Application.BufferCellHeight()) {
                     ScreenPoint<int> currPoint = new ScreenPoint<int> {
-                        x = (int)(xp),
-                        y = (int)(yp),
+                        x = xp,
+                        y = yp,
                         u = ((double)xp) / widthPx,
                         v = ((double)yp) / heightPx
                     };
@@ -72,7 +72,6 @@ namespace DORVAVO.Effects {
 
                     int i = 0;
                     double[] z = new double[] { c[0], c[1] };
-                    i = 0;
                     for (; i < MAX_ITERATIONS; i++) {
                         double r = z[0] * z[0] - z[1] * z[1] + c[0];
                         double im = z[1] * z[0] + z[0] * z[1] + c[1];
