@@ -19,7 +19,7 @@ namespace DORVAVO
         public abstract void DrawImage(System.Drawing.Bitmap img, int x = 0, int y = 0, int width = 0, int height = 0);
 
         public abstract void Flush(); //flush changes
-        public abstract void ClearBuffer(ColorData backgroudColor);
+        public abstract void ClearBuffer(ColorData backgroundColor);
         public abstract void ClearBuffer();
 
     }
